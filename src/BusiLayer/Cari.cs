@@ -40,8 +40,8 @@ namespace Services.BusiLayer
             query += " ";
             query += " Union All";
             query += " ";
-            query += " SELECT " + Common.DateToInt(_Bastar).ToString() + " as Tarih,'' as EvrakNo,'Devir' as IslemTip,";
-            query += "" + Common.DateToInt(_Bastar).ToString() + " AS VadeTarih,'DEVIR' AS Aciklama,";
+            query += " SELECT " + (Common.DateToInt(_Bastar) - 2).ToString() + " as Tarih,'' as EvrakNo,'Devir' as IslemTip,";
+            query += "" + (Common.DateToInt(_Bastar) - 2).ToString() + " AS VadeTarih,'DEVIR' AS Aciklama,";
             query += "     sum(E.Borc ) as Borc,sum(E.Alacak ) as Alacak , 0 Bakiye ";
             query += " From " + ekstreTablo + " E ";
             query += " INNER JOIN " + Common.getTableName("FINSAT", _Sirket, "CHK") + " CHK  ON CHK.HesapKodu = E.HesapKodu ";
@@ -50,8 +50,8 @@ namespace Services.BusiLayer
             query += " ";
             query += " Union All";
             query += " ";
-            query += " SELECT " + Common.DateToInt(_Bittar).ToString() + " as Tarih,'zz' as EvrakNo,'Bakiye' as IslemTip,";
-            query += "" + Common.DateToInt(_Bittar).ToString() + " AS VadeTarih,'Bakiye' AS Aciklama,";
+            query += " SELECT " + (Common.DateToInt(_Bittar) - 2).ToString() + " as Tarih,'zz' as EvrakNo,'Bakiye' as IslemTip,";
+            query += "" + (Common.DateToInt(_Bittar) - 2).ToString() + " AS VadeTarih,'Bakiye' AS Aciklama,";
             query += "     sum(E.Borc ) as Borc,sum(E.Alacak ) as Alacak , sum(E.Borc ) - sum(E.Alacak ) as Bakiye ";
             query += " From " + ekstreTablo + " E ";
             query += " INNER JOIN " + Common.getTableName("FINSAT", _Sirket, "CHK") + " CHK  ON CHK.HesapKodu = E.HesapKodu ";

@@ -1340,7 +1340,7 @@ namespace Services.BusiLayer
                     strSQL += " WHERE Transfered= 0 AND TerminalNo = " + TerminalNo.ToString() + " AND EvrakNo =" + Common.ToSqlString(EvrakNo) + " AND Tarih=" + Tarih.ToString() + " AND Chk=" + Common.ToSqlString(Chk) + " AND MalKodu=" + Common.ToSqlString(MalKodu) + " AND IslemTip = " + IslemTip.ToString() + "; ";
                 }
 
-				string strID = DBUtil.GetScalar(strSQL).ToString();
+				DBUtil.GetScalar(strSQL);
 
 			return 1;
 			}
@@ -1363,7 +1363,7 @@ namespace Services.BusiLayer
                 strSQL += " WHERE LID = " + LID.ToString();
 
 
-                string strID = DBUtil.GetScalar(strSQL).ToString();
+                DBUtil.GetScalar(strSQL);
 
                 return 1;
             }

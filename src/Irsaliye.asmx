@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Irsaliye.asmx.cs" Class="Services.Irsaliye" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Siparis.asmx.cs" Class="Services.Siparis" %>
