@@ -11,5 +11,6 @@ Xvfb :99 -nolisten tcp &
 export DISPLAY=:99
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 &
 dotnet stubs/SqlServer/bin/SqlServer.dll src/App_Data/Nokta.sql stubs/SqlServer/Erp.sql &
+for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.2; done
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$PWD/" -c deploy/nginx.conf

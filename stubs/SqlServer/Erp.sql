@@ -27,7 +27,7 @@ INSERT INTO FINSAT601.FINSAT601.BKD VALUES ('8690000000012', 'M001', 'AD', 1), (
 CREATE TABLE FINSAT601.FINSAT601.DST (MalKodu VARCHAR(30), Depo VARCHAR(10), DvrMiktar DECIMAL(18,4) DEFAULT 0, GirMiktar DECIMAL(18,4) DEFAULT 0, CikMiktar DECIMAL(18,4) DEFAULT 0);
 INSERT INTO FINSAT601.FINSAT601.DST VALUES ('M001', '00', 50, 30, 8), ('M001', '01', 100, 20, 10), ('M002', '00', 40, 0, 0), ('M002', '01', 60, 12, 2);
 CREATE TABLE FINSAT601.FINSAT601.DEP (Depo VARCHAR(10), DepoAdi VARCHAR(50));
-INSERT INTO FINSAT601.FINSAT601.DEP VALUES ('00', 'Merkez Depo'), ('01', 'Sevkiyat Depo');
+INSERT INTO FINSAT601.FINSAT601.DEP VALUES ('00', 'Merkez Depo'), ('01', 'Sevkiyat Depo'), ('02', 'Uretim Depo');
 
 -- Customers and suppliers
 CREATE TABLE FINSAT601.FINSAT601.CHK (HesapKodu VARCHAR(30) PRIMARY KEY, Unvan1 VARCHAR(60), Unvan2 VARCHAR(60), FaturaAdres1 VARCHAR(60), FaturaAdres2 VARCHAR(60), FaturaAdres3 VARCHAR(60),
@@ -56,7 +56,7 @@ CREATE TABLE FINSAT601.FINSAT601.SPI (EvrakNo VARCHAR(20), Tarih INT, SiraNo INT
 INSERT INTO FINSAT601.FINSAT601.SPI (EvrakNo, Tarih, SiraNo, Chk, TeslimChk, MalKodu, KynkEvrakTip, SiparisDurumu, Miktar, TeslimMiktar, BirimMiktar, Katsayi, Kod5, Kod8, Depo, Fiyat, Tutar, Birim, BirimFiyat, ToplamIskonto, KDVOran, Aciklama, MasrafMerkez, RezervasyonEvrakNo, RezervasyonTarihi) VALUES
     ('SP0001', 46346, 0, '120.01', '120.01', 'M001', 62, 0, 100, 0, 10, 10, '5', 'P01', '01', 2.5, 250, 'KT', 25, 10, 18, 'Acil', 'MM1', 'RZ0001', 46346),
     ('SP0001', 46346, 1, '120.01', '120.01', 'M002', 62, 0, 48, 12, 4, 12, '5', 'P01', '01', 1.5, 72, 'KT', 18, 0, 18, '', 'MM1', 'RZ0001', 46346),
-    ('SP0002', 46361, 0, '120.02', '120.02', 'M001', 62, 0, 50, 0, 50, 1, '6', 'P02', '01', 2.3, 115, 'AD', 2.3, 0, 18, '', 'MM2', '', 0),
+    ('SP0002', 46361, 0, '120.02', '120.02', 'M001', 62, 0, 50, 0, 50, 1, '6', 'P02', '00', 2.3, 115, 'AD', 2.3, 0, 18, '', 'MM2', '', 0),
     ('SP0003', 46329, 0, '120.01', '120.01', 'M003', 62, 1, 20, 20, 20, 1, '5', 'P01', '01', 0.2, 4, 'AD', 0.2, 0, 8, '', 'MM1', '', 0);
 
 -- Dispatch lines: stock movements by lot and warehouse, and a template row of each kind the transfers copy

@@ -97,8 +97,9 @@ class Database
             for (int i = 0; i < n; i++)
             {
                 result.Types[i] = TypeOf(declared[i], dateColumns.Contains(result.Names[i]), result.Rows.Select(r => r[i]).Where(v => v != null).ToList());
+                // A declared decimal column keeps the scale of the scripts' DECIMAL(18,4); a computed one the scale of its values.
                 if (result.Types[i] == ColType.Decimal)
-                    result.Scales[i] = result.Rows.Count == 0 ? 6 : result.Rows.Max(r => r[i] == null ? 0 : Math.Min(10, (int)((decimal.GetBits(ToDecimal(r[i]) / 1.000000000000000000000000000000000m)[3] >> 16) & 0xFF)));
+                    result.Scales[i] = declared[i] == "FLOAT" || result.Rows.Count == 0 ? 4 : result.Rows.Max(r => r[i] == null ? 0 : Math.Min(10, (int)((decimal.GetBits(ToDecimal(r[i]) / 1.000000000000000000000000000000000m)[3] >> 16) & 0xFF)));
             }
             var from = Regex.Match(statement, @"^\s*SELECT\s.*?\sFROM\s+([\[\]\w\.]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (from.Success)
