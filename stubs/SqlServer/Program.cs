@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Text;
-using Microsoft.Data.Sqlite;
 
 static class Program
 {
@@ -228,7 +227,7 @@ class Session
             {
                 result = db.Run(statement, parameters);
             }
-            catch (Exception e) when (e is SqliteException || e is InvalidOperationException || e is FormatException)
+            catch (Exception e)
             {
                 Console.WriteLine("error: " + e.Message + " in: " + statement);
                 reply.Error(e.Message);

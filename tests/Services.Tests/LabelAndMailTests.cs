@@ -61,13 +61,13 @@ public class LabelAndMailTests
     }
 
     [Fact]
-    public void MailIsSentAsHtmlThroughTheServerAndFalseWithoutOne()
+    public async Task MailIsSentAsHtmlThroughTheServerAndFalseWithoutOne()
     {
         var listener = new TcpListener(IPAddress.Loopback, 25);
         listener.Start();
         Task<string> received = ReceiveOneMail(listener);
         Assert.True(new Services.Siparis().SendMail("rep@example.com", "boss@example.com", "Order 7", "<b>Hello</b>"));
-        string message = received.Result;
+        string message = await received;
         listener.Stop();
         Assert.Contains("Subject: Order 7", message);
         Assert.Contains("text/html", message);
