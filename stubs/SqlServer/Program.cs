@@ -231,7 +231,7 @@ class Session
             {
                 Console.WriteLine("error: " + e.Message + " in: " + statement);
                 reply.Error(e.Message);
-                reply.Done(doneToken, 0x0002, 0);
+                reply.Done(doneToken, 0x0003, 0);
                 return;
             }
             if (result.Names != null)
