@@ -17,15 +17,15 @@ namespace Services.BusiLayer
 
             try
             {
-                pb.Image = barcode.Encode(BarcodeLib.TYPE.EAN13, System.Drawing.Color.Black, System.Drawing.Color.White);
+                SetImage(pb, barcode.Encode(BarcodeLib.TYPE.EAN13, System.Drawing.Color.Black, System.Drawing.Color.White));
                 pb.Width = pb.Image.Width;
                 pb.Height = pb.Image.Height;
                 try
                 {
                     // The image is scaled to twice its size and 15 pixels are added per title
                     // beyond the first two, so five titles add 45 pixels.
-                    pb.Image = new System.Drawing.Bitmap(pb.Image, new System.Drawing.Size(pb.Image.Width * 2, pb.Image.Height * 2 + (strTitles.GetLength(0) - 2) * 15));
-                    pb.Image = barcode.Generate_Labels(pb.Image);
+                    SetImage(pb, new System.Drawing.Bitmap(pb.Image, new System.Drawing.Size(pb.Image.Width * 2, pb.Image.Height * 2 + (strTitles.GetLength(0) - 2) * 15)));
+                    SetImage(pb, barcode.Generate_Labels(pb.Image));
                     int startY = 0;
                     int titleNo = 0;
                     foreach (string strTitle in strTitles)
@@ -47,18 +47,20 @@ namespace Services.BusiLayer
                             LineSpace = 15;
                         }
 
-                        pb.Image = barcode.Generate_Title(pb.Image, strTmp[0], 0,
+                        System.Drawing.Font font = new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Bold);
+                        SetImage(pb, barcode.Generate_Title(pb.Image, strTmp[0], 0,
                             startY, 0, LineSpace, System.Drawing.StringAlignment.Near,
-                            new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Bold));
+                            font));
 
                         // A title containing a pipe puts its second part in the right half of the
                         // label.
                         if (strTmp.GetUpperBound(0) >= 1)
                         {
-                            pb.Image = barcode.Generate_Title(pb.Image, strTmp[1], pb.Image.Width / 2,
+                            SetImage(pb, barcode.Generate_Title(pb.Image, strTmp[1], pb.Image.Width / 2,
                            startY, pb.Image.Width / 2, LineSpace, System.Drawing.StringAlignment.Near,
-                           new System.Drawing.Font("Microsoft Sans Serif", fontSize, System.Drawing.FontStyle.Bold));
+                           font));
                         }
+                        font.Dispose();
 
                         startY = startY + LineSpace;
                         titleNo = titleNo + 1;
@@ -71,14 +73,16 @@ namespace Services.BusiLayer
                 pb.Height = 420;
                 // AddFrame adds a 20-pixel white margin on each side, matching the +40 on the
                 // picture box size.
-                pb.Image = AddFrame(pb.Image);
+                SetImage(pb, AddFrame(pb.Image));
                 pb.Width = 350 + 40;
                 pb.Height = 420 + 40;
                 // The configured caption is centred 18 pixels above the bottom edge of the framed
                 // image.
-                pb.Image = barcode.Generate_Title(pb.Image, ConfigurationManager.AppSettings["BarkodBaslik"], (pb.Image.Width) / 2,
+                System.Drawing.Font captionFont = new System.Drawing.Font("Microsoft Sans Serif", 11, System.Drawing.FontStyle.Bold);
+                SetImage(pb, barcode.Generate_Title(pb.Image, ConfigurationManager.AppSettings["BarkodBaslik"], (pb.Image.Width) / 2,
                     pb.Image.Height - 18, 0, 15, System.Drawing.StringAlignment.Center,
-                    new System.Drawing.Font("Microsoft Sans Serif", 11, System.Drawing.FontStyle.Bold));
+                    captionFont));
+                captionFont.Dispose();
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 try
@@ -98,6 +102,23 @@ namespace Services.BusiLayer
             {
                 throw (ex);
             }
+            finally
+            {
+                if (pb.Image != null)
+                    pb.Image.Dispose();
+                pb.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Puts the next image in the picture box and disposes the one it replaces.
+        /// </summary>
+        private static void SetImage(System.Windows.Forms.PictureBox pb, System.Drawing.Image next)
+        {
+            System.Drawing.Image previous = pb.Image;
+            pb.Image = next;
+            if (previous != null && previous != next)
+                previous.Dispose();
         }
 
 
@@ -108,9 +129,12 @@ namespace Services.BusiLayer
         private static System.Drawing.Image AddFrame(System.Drawing.Image img)
         {
             System.Drawing.Bitmap temp = new System.Drawing.Bitmap(img.Width + 40, img.Height + 40);
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(temp);
-            g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.White), new System.Drawing.Rectangle(0, 0, img.Width + 40, img.Height + 40));
-            g.DrawImage(img, 20, 20, img.Width, img.Height);
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(temp))
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.White))
+            {
+                g.FillRectangle(brush, new System.Drawing.Rectangle(0, 0, img.Width + 40, img.Height + 40));
+                g.DrawImage(img, 20, 20, img.Width, img.Height);
+            }
 
             return temp;
         }

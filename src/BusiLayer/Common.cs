@@ -247,8 +247,8 @@ namespace Services.BusiLayer
 		}
 
 		/// <summary>
-		/// An empty or null counter gives an empty series and 0. The first two characters are the
-		/// series and the rest is the number, so AB123 gives AB and 123.
+		/// An empty, one-character or null counter gives an empty series and 0. The first two
+		/// characters are the series and the rest is the number, so AB123 gives AB and 123.
 		/// </summary>
 		public static void FindMaxEvrakNo(int IslemTip, out string SeriNo, out int LastEvrakNo)
 		{
@@ -266,7 +266,7 @@ namespace Services.BusiLayer
 				sql += "     AND MyEntry = 7100 ";
 
 			object obj = DBUtil.GetScalar(sql);
-			if (obj == null || obj==DBNull.Value )
+			if (obj == null || obj==DBNull.Value || obj.ToString().Length < 2)
 			{
 				SeriNo = "";
 				LastEvrakNo = 0;
@@ -291,8 +291,7 @@ namespace Services.BusiLayer
 
 		/// <summary>
 		/// Writes the full counter value, series plus number, back to the same INI entry that
-		/// FindMaxEvrakNo reads. Errors are swallowed, so the caller is never told when the update
-		/// fails.
+		/// FindMaxEvrakNo reads. A failing update is thrown back to the caller.
 		/// </summary>
 		public static void UpdateMaxEvrakNo(int IslemTip, string EvrakNoToReplace)
 		{
@@ -323,6 +322,7 @@ namespace Services.BusiLayer
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			finally
 			{

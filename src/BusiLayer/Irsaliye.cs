@@ -225,6 +225,7 @@ namespace Services.BusiLayer
 			catch (Exception err)
 			{
 				ErrorManager.InsertErrorLog(Module, "UpdateTransferRow", err.Message.ToString());
+				throw (err);
 			}
 		}
 
@@ -236,10 +237,11 @@ namespace Services.BusiLayer
 		/// <param name="Chk"></param>
         public static int SendToSolar(int TerminalNo, int IslemTip, string EvrakNo, int Tarih, string Chk)
 		{
+            DataTable dtIrsaliyeDetay = null;
             try
             {
                
-                DataTable dtIrsaliyeDetay = GetIrsaliyeDetayListforSendSolar(TerminalNo, IslemTip, EvrakNo, Tarih, Chk).Tables[0];
+                dtIrsaliyeDetay = GetIrsaliyeDetayListforSendSolar(TerminalNo, IslemTip, EvrakNo, Tarih, Chk).Tables[0];
 
                 if (dtIrsaliyeDetay.Rows.Count == 0)
                 {
@@ -266,14 +268,22 @@ namespace Services.BusiLayer
                 {
                     SetSayimFisiData(dtIrsaliyeDetay);
                 }
-   
+                UpdateTransferedRow(TerminalNo, IslemTip, EvrakNo, Tarih, Chk);
             }
 			catch (Exception err)
 			{
 				ErrorManager.InsertErrorLog(Module, "SendToSolar", err.Message.ToString());
+                //Aktarımı tamamlanan satırlar işaretlenir
+                if (dtIrsaliyeDetay != null)
+                    foreach (DataRow row in dtIrsaliyeDetay.Select("Transfered = true"))
+                    {
+                        SqlCommand cmd = new SqlCommand("UPDATE Nokta_Irsaliye_Terminal SET Transfered = 1 WHERE Transfered = 0 AND TerminalNo = @TerminalNo AND IslemTip = @IslemTip AND EvrakNo = @EvrakNo AND BarkodNo = @BarkodNo AND Tarih = @Tarih AND Chk = @Chk AND MalKodu = @MalKodu");
+                        foreach (string column in new string[] { "TerminalNo", "IslemTip", "EvrakNo", "BarkodNo", "Tarih", "Chk", "MalKodu" })
+                            cmd.Parameters.AddWithValue("@" + column, row[column]);
+                        DBUtil.ExecuteQuery(cmd, CommandType.Text, Common.ConnectionString());
+                    }
 				return 0;
 			}
-            UpdateTransferedRow(TerminalNo, IslemTip, EvrakNo, Tarih, Chk);
 			return 1;
 		}
 
@@ -342,7 +352,7 @@ namespace Services.BusiLayer
                     stepNo = "33-";
                     newRow = SetIrsaliyeRowData(newRow, row, ChkIrsaliye, SiraNo, dtSiparis);
                     stepNo = "34-";
-                    UpdateSiparisTeslimMiktar(row["EvrakNo"].ToString(), row["MalKodu"].ToString(), dtSiparis.Rows[0]["Kod3"].ToString(), dtSiparis.Rows[0]["Kod4"].ToString(), (decimal)row["SevkMiktar"], (decimal)row["SevkMiktar2"]);
+                    UpdateSiparisTeslimMiktar(row["EvrakNo"].ToString(), row["MalKodu"].ToString(), dtSiparis.Rows.Count > 0 ? dtSiparis.Rows[0]["Kod3"].ToString() : "", dtSiparis.Rows.Count > 0 ? dtSiparis.Rows[0]["Kod4"].ToString() : "", (decimal)row["SevkMiktar"], (decimal)row["SevkMiktar2"]);
                     stepNo = "35-";
                     UpdateDst(newRow["MalKodu"].ToString(), newRow["Depo"].ToString(), (decimal)newRow["Miktar"]);
                     stepNo = "36-";
@@ -1317,11 +1327,10 @@ namespace Services.BusiLayer
 				ds.Tables.Add(dt.Copy());
 				return ds;
 			}
-			catch(Exception)
+			catch(Exception err)
 			{
-				DataSet ds = new DataSet();
-				ds.Tables.Add(new DataTable());
-				return ds;
+				ErrorManager.InsertErrorLog(Module, "GetIrsaliyeDetay", err.Message.ToString());
+				throw (err);
 			}
 		}
 
@@ -1335,10 +1344,7 @@ namespace Services.BusiLayer
 			try
 			{
 				strSQL = " DELETE FROM Nokta_Irsaliye_Terminal ";
-                if (EvrakNo.Trim() != "")
-                {
-                    strSQL += " WHERE Transfered= 0 AND TerminalNo = " + TerminalNo.ToString() + " AND EvrakNo =" + Common.ToSqlString(EvrakNo) + " AND Tarih=" + Tarih.ToString() + " AND Chk=" + Common.ToSqlString(Chk) + " AND MalKodu=" + Common.ToSqlString(MalKodu) + " AND IslemTip = " + IslemTip.ToString() + "; ";
-                }
+                strSQL += " WHERE Transfered= 0 AND TerminalNo = " + TerminalNo.ToString() + " AND EvrakNo =" + Common.ToSqlString(EvrakNo) + " AND Tarih=" + Tarih.ToString() + " AND Chk=" + Common.ToSqlString(Chk) + " AND MalKodu=" + Common.ToSqlString(MalKodu) + " AND IslemTip = " + IslemTip.ToString() + "; ";
 
 				DBUtil.GetScalar(strSQL);
 
@@ -1632,6 +1638,7 @@ namespace Services.BusiLayer
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -1662,6 +1669,9 @@ namespace Services.BusiLayer
                 DataRow newRow = tbl.Rows.Add(tbl.Rows[0].ItemArray);
 				newRow["MalKodu"]  = malKodu;
 				newRow["Depo"]  = depo;
+                newRow["DvrMiktar"] = 0;
+                newRow["GirMiktar"] = 0;
+                newRow["CikMiktar"] = 0;
                 if (sevkMiktar > 0) { newRow["CikMiktar"] = sevkMiktar;}
                 else { newRow["GirMiktar"] = sevkMiktar * decimal.Parse("-1"); }
 
@@ -1778,7 +1788,7 @@ namespace Services.BusiLayer
 				ds = new DataSet();
                 adapter = new SqlDataAdapter("select  * from " + Common.getTableName("FINSAT",
                       Common.SolarDBName(),
-                       "FTD") + " WHERE EvrakNo=" + Common.ToSqlString(tblSip.Rows[0]["EvrakNo"].ToString()) + " AND Islemtip=4 AND BA=0 ", Common.ConnectionString());
+                       "FTD") + " WHERE EvrakNo=" + Common.ToSqlString(IrsaliyeRow["EvrakNo"].ToString()) + " AND Islemtip=4 AND BA=0 ", Common.ConnectionString());
 				adapter.Fill(ds);
 				stepNo = "1";
 

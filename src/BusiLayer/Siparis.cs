@@ -176,13 +176,14 @@ namespace Services.BusiLayer
 
                             else
                             {
-                                DeleteRZI(sourceRow["EvrakNo"].ToString(), Convert.ToInt32(sourceRow["Tarih"].ToString()));
+                                DeleteRZI(versSirket, sourceRow["EvrakNo"].ToString(), Convert.ToInt32(sourceRow["Tarih"].ToString()));
                             }
                         }
 
                         if (sourceRow["EvrakNo"].ToString() != _deletedEvrakNo)
                         {
                             _currentEvrakNo = sourceRow["EvrakNo"].ToString();
+                            bool rowAdded = false;
 
                             string ChkHesap = FindChk(versSirket, sourceRow["Chk"].ToString());
                             if (ChkHesap == "")
@@ -205,8 +206,7 @@ namespace Services.BusiLayer
 
                                 DataRow newRow = destinationSet.Tables[0].Rows.Add(destinationSet.Tables[0].Rows[0].ItemArray);
                                 newRow = SetSiparisRowData(newRow, sourceRow, ChkHesap, _siraNo, versSirket);
-
-                                UpdateStk(versSirket, Convert.ToString(sourceRow["MalKodu"]), Convert.ToDecimal(sourceRow["Miktar"]));
+                                rowAdded = true;
                             }
 
                             previousRow = sourceRow;
@@ -234,6 +234,10 @@ namespace Services.BusiLayer
                                 if (transaction != null)
                                     transaction.Rollback();
 
+                                //satırı yazılamayan evrağın bu turda açılan başlığı silinir
+                                if (rowAdded && _siraNo == 0)
+                                    DeleteRZI(versSirket, sourceRow["EvrakNo"].ToString(), Convert.ToInt32(sourceRow["Tarih"].ToString()));
+
                                 throw new Exception("FTD - " + er.Message);
                             }
                             finally
@@ -247,6 +251,10 @@ namespace Services.BusiLayer
                                     sqlConnection.Dispose();
                                 }
                             }
+
+                            //stok rezervasyonu satır yazıldıktan sonra yapılır
+                            if (rowAdded)
+                                UpdateStk(versSirket, Convert.ToString(sourceRow["MalKodu"]), Convert.ToDecimal(sourceRow["Miktar"]));
 
                             destinationSet.Dispose();
                             sqlAdapter.Dispose();
@@ -544,24 +552,32 @@ namespace Services.BusiLayer
                 DBUtil.GetScalar(_strQuery);
             }
 
-            private static void DeleteRZI(string EvrakNo, int Tarih)
+            private static void DeleteRZI(string sirketNo, string EvrakNo, int Tarih)
             {
                 string _strQuery = "";
                 try
                 {
-                    _strQuery = " DELETE FROM	" + Common.getTableName("FINSAT", Common.SolarDBName(), "RZI") + " WHERE IslemTur = 1 AND EvrakNO=@EvrakNo AND Tarih = " + Tarih;
+                    //Silinen satırların stok rezervasyonu geri alınır
+                    _strQuery = " SELECT MalKodu, Miktar FROM " + Common.getTableName("FINSAT", sirketNo, "RZI") + " WHERE IslemTur = 1 AND EvrakNO=@EvrakNo AND Tarih = @Tarih";
                     var scmd = new SqlCommand(_strQuery);
+                    scmd.Parameters.AddWithValue("@EvrakNo", (object)EvrakNo ?? DBNull.Value);
+                    scmd.Parameters.AddWithValue("@Tarih", Tarih);
+                    foreach (DataRow rezervasyon in DBUtil.GetDataTable(scmd, "RZI", Common.ConnectionString()).Rows)
+                        UpdateStk(sirketNo, rezervasyon["MalKodu"].ToString(), -Convert.ToDecimal(rezervasyon["Miktar"]));
+
+                    _strQuery = " DELETE FROM	" + Common.getTableName("FINSAT", sirketNo, "RZI") + " WHERE IslemTur = 1 AND EvrakNO=@EvrakNo AND Tarih = " + Tarih;
+                    scmd = new SqlCommand(_strQuery);
                     scmd.Parameters.AddWithValue("@EvrakNo", (object)EvrakNo ?? DBNull.Value);
                     DBUtil.ExecuteQuery(scmd, CommandType.Text, Common.ConnectionString());
 
-                    _strQuery = " DELETE FROM	" + Common.getTableName("FINSAT", Common.SolarDBName(), "FTD") + " WHERE IslemTip = 8	 AND BA=0 AND EvrakNO=@EvrakNo AND Tarih = " + Tarih ;
+                    _strQuery = " DELETE FROM	" + Common.getTableName("FINSAT", sirketNo, "FTD") + " WHERE IslemTip = 8	 AND BA=0 AND EvrakNO=@EvrakNo AND Tarih = " + Tarih ;
                     scmd = new SqlCommand(_strQuery);
                     scmd.Parameters.AddWithValue("@EvrakNo", (object)EvrakNo ?? DBNull.Value);
                     DBUtil.ExecuteQuery(scmd, CommandType.Text, Common.ConnectionString());
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(_strQuery);
+                    throw new Exception(_strQuery + " - " + ex.Message);
                 }
             }
         #endregion

@@ -94,6 +94,7 @@ namespace Services.DataLayer
              }
              catch (Exception)
              {
+                 throw;
              }
              finally
              {
@@ -124,10 +125,11 @@ namespace Services.DataLayer
 
                  transaction.Commit();
              }
-             catch (Exception exc)
+             catch (Exception)
              {
                  if (transaction != null)
                      transaction.Rollback();
+                 throw;
              }
              finally
              {
@@ -180,7 +182,7 @@ namespace Services.DataLayer
             for (i = 0; i < arrCollection.GetLength(0); i++)
             {
                 arrItem = arrCollection[i].Split(new char[] { '=' });
-                if (arrItem.GetLength(0) > 0)
+                if (arrItem.GetLength(0) > 1)
                 {
                     SqlParameter prm = new SqlParameter(arrItem[0].Trim(), SqlDbType.VarChar);
                     prm.Direction = ParameterDirection.Input;

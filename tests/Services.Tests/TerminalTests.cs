@@ -38,6 +38,14 @@ public class TerminalTests
 
         Assert.Equal(1, service.DeleteIrsaliyeDetaySingle(other));
         Assert.Empty(service.GetIrsaliyeList(12, 2).Tables[0].Rows);
+
+        // A count slip has no document number: only its own line goes.
+        Save(12, 0, 5, "", "", "M002", 4, 1, "C1");
+        Save(12, 0, 5, "", "", "M003", 4, 1, "C2");
+        Save(15, 0, 5, "", "", "M002", 6, 1, "C3");
+        Assert.Equal(1, service.DeleteIrsaliyeDetay(12, 5, "", 46370, "", "M002"));
+        Assert.Equal(new object[] { "C2" }, service.GetIrsaliyeList(12, 5).Tables[0].Rows.Cast<DataRow>().Select(r => r["PartiNo"]).ToArray());
+        Assert.Single(service.GetIrsaliyeList(15, 5).Tables[0].Rows);
     }
 
     [Fact]

@@ -36,6 +36,14 @@ public class TransferTests
         Assert.Equal(out00 + 20, Dst("M001", "00", "CikMiktar"));
         Assert.Equal(evrakNo.Substring(0, 2) + (int.Parse(evrakNo.Substring(2)) + 1).ToString("000000"), Counter(2120));
         Assert.Empty(irsaliye.GetIrsaliyeList(31, 1).Tables[0].Rows);
+
+        // An item that the order lacks goes under the order's header without its order line.
+        Save(31, 1, "SP0001", "120.01", "M003", 3, 3, "P1", "");
+        evrakNo = Counter(2120);
+        Assert.Equal(1, irsaliye.SendToSolar(31, 1, "SP0001", 46370, "120.01"));
+        line = Sti(evrakNo).Single();
+        Assert.Equal(new object[] { "M003", 3m, "SP0001" }, new[] { "MalKodu", "Miktar", "KaynakSiparisNo" }.Select(c => line[c]).ToArray());
+        Assert.Single(Db.Table("SELECT * FROM FINSAT601.FINSAT601.FTD WHERE EvrakNo = @p0 AND IslemTip = 2", evrakNo).Rows);
     }
 
     [Fact]
@@ -63,7 +71,7 @@ public class TransferTests
         DataRow[] lines = Sti(evrakNo);
         Assert.Equal(new object[] { 1, "00", 0, "02" }, new object[] { lines[0]["IslemTur"], lines[0]["Depo"], lines[1]["IslemTur"], lines[1]["Depo"] });
         Assert.All(lines, l => Assert.Equal(new object[] { 6, 53, "34XY99", 5m }, new[] { "IslemTip", "KynkEvrakTip", "Kod10", "Miktar" }.Select(c => l[c]).ToArray()));
-        Assert.Equal(5m, Dst("M001", "02", "GirMiktar"));
+        Assert.Equal(new[] { 0m, 5m, 0m }, new[] { "DvrMiktar", "GirMiktar", "CikMiktar" }.Select(c => Dst("M001", "02", c)).ToArray());
     }
 
     [Fact]
@@ -103,6 +111,12 @@ public class TransferTests
         Assert.Equal(0, irsaliye.SendToSolar(36, 1, "NOORDER", 46370, "120.01"));
         Assert.Equal(logged + 1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Nokta_Error_Log WHERE Proc_Name = 'SendToSolar'")));
         Assert.Single(irsaliye.GetIrsaliyeDetayList(36, 1, "NOORDER", 0, "").Tables[0].Rows);
+
+        // The second line has no target warehouse: the first one, already written, is not sent again.
+        Save(36, 3, "", "", "M003", 5, 1, "T1", "00@02", "A");
+        Save(36, 3, "", "", "M002", 7, 1, "T2", "02", "B");
+        Assert.Equal(0, irsaliye.SendToSolar(36, 3, "", 46370, ""));
+        Assert.Equal(new object[] { "T2" }, irsaliye.GetIrsaliyeList(36, 3).Tables[0].Rows.Cast<DataRow>().Select(r => r["PartiNo"]).ToArray());
     }
 
     static DataSet Orders(decimal firstQuantity)
@@ -126,6 +140,8 @@ public class TransferTests
     public void OrdersBecomeReservationsWithHeadersAndReplaceOnlyUndeliveredOnes()
     {
         var siparis = new Services.Siparis();
+        Func<object[]> stock = () => Db.Table("SELECT CikRezervasyon, TahminiStok FROM FINSAT601.FINSAT601.STK WHERE MalKodu = 'M003'").Rows[0].ItemArray;
+        object[] before = stock();
         Assert.True(siparis.SetSiparisData(Orders(10)));
         Assert.Equal(new object[] { 10m, 100m }, Reserved("SR0001"));
         Assert.Equal(new object[] { 10m, 4m }, Reserved("SR0002"));
@@ -138,5 +154,6 @@ public class TransferTests
         Assert.Equal(new object[] { 7m, 100m }, Reserved("SR0001"));
         Assert.Equal(new object[] { 10m, 4m }, Reserved("SR0002"));
         Assert.Single(Db.Table("SELECT * FROM FINSAT601.FINSAT601.FTD WHERE EvrakNo = 'SR0001' AND IslemTip = 8").Rows);
+        Assert.Equal(new object[] { (decimal)before[0] + 104, (decimal)before[1] - 104 }, stock());
     }
 }
