@@ -298,8 +298,8 @@ namespace Services.BusiLayer
             int returnCode = 0;
             int SiraNo = 0;
             DataRow dr = null;
-            string ChkFatura = "";
-            string maxSTIEvrakNo = "";
+            string STIEvrakNo = "";
+            string STISeriNo = "";
             int maxSTISira = 0;
             stepNo = "11-";
 
@@ -313,7 +313,7 @@ namespace Services.BusiLayer
                 throw new System.ApplicationException(Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " tablosunda hiç kayıt yok. Aktarımın tamamlanabilmesi için bu tabloda en az bir kayıt bulunmalıdır.");
 
             stepNo = "14-";
-            Common.FindMaxEvrakNo(1, out maxSTIEvrakNo, out maxSTISira);
+            Common.FindMaxEvrakNo(1, out STISeriNo, out maxSTISira);
 
             stepNo = "15-";
             string ChkIrsaliye = "";
@@ -333,12 +333,12 @@ namespace Services.BusiLayer
                         stepNo = "19-";
                         ChkIrsaliye = row["Chk"].ToString();
                         stepNo = "20-";
-                        ChkFatura = maxSTIEvrakNo + maxSTISira.ToString("000000");
+                        STIEvrakNo = STISeriNo + maxSTISira.ToString("000000");
                         maxSTISira++;
                         SiraNo = 0;
 
                         stepNo = "21-";
-                        stepNo = CreateFTDRow(row, ChkFatura, dtSiparis);
+                        stepNo = CreateFTDRow(row, STIEvrakNo, dtSiparis);
                         stepNo = "22-";
                     }
                     else
@@ -348,7 +348,7 @@ namespace Services.BusiLayer
                     stepNo = "31-";
                     DataRow newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
                     stepNo = "32-";
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     stepNo = "33-";
                     newRow = SetIrsaliyeRowData(newRow, row, ChkIrsaliye, SiraNo, dtSiparis);
                     stepNo = "34-";
@@ -370,7 +370,7 @@ namespace Services.BusiLayer
                         adapter.Update(ds);
                         sqlTrans.Commit();
                         row["Transfered"] = 1;
-                        Common.UpdateMaxEvrakNo(1, maxSTIEvrakNo + maxSTISira.ToString("000000"));
+                        Common.UpdateMaxEvrakNo(1, STISeriNo + maxSTISira.ToString("000000"));
                     }
                     catch (Exception err)
                     {
@@ -422,7 +422,7 @@ namespace Services.BusiLayer
             int returnCode = 0;
             int SiraNo = 0;
             DataRow dr = null;
-            string maxSTIEvrakNo = "";
+            string STIEvrakNo = "";
 
             DataSet ds = new DataSet();
             SqlConnection sqlConn = new SqlConnection(Common.ConnectionString());
@@ -440,9 +440,9 @@ namespace Services.BusiLayer
                             || row["Tarih"].ToString() != dr["Tarih"].ToString())
                     {
                         ChkIrsaliye = row["Chk"].ToString();
-                        maxSTIEvrakNo = row["EvrakNo"].ToString();
+                        STIEvrakNo = row["EvrakNo"].ToString();
                         SiraNo = 0;
-                        CreateAlimIrsaliyeFTDRow(row, maxSTIEvrakNo);
+                        CreateAlimIrsaliyeFTDRow(row, STIEvrakNo);
                     }
                     else
                     {
@@ -450,7 +450,7 @@ namespace Services.BusiLayer
                     }
 
                     DataRow newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = maxSTIEvrakNo;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, ChkIrsaliye, SiraNo);
                     newRow["Depo"] = row["Aciklama"];
                     newRow["IslemTur"] = 0;     //Giris
@@ -522,8 +522,8 @@ namespace Services.BusiLayer
             int returnCode = 0;
             int SiraNo = 0;
             DataRow dr = null;
-            string ChkFatura = "";
-            string maxSTIEvrakNo = "";
+            string STIEvrakNo = "";
+            string STISeriNo = "";
             int maxSTISira = 0;
 
             DataSet ds = new DataSet();
@@ -534,7 +534,7 @@ namespace Services.BusiLayer
                 throw new System.ApplicationException(Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " tablosunda hiç kayıt yok. Aktarımın tamamlanabilmesi için bu tabloda en az bir kayıt bulunmalıdır.");
 
             string Chk = "";
-            Common.FindMaxEvrakNo(3, out maxSTIEvrakNo, out maxSTISira);
+            Common.FindMaxEvrakNo(3, out STISeriNo, out maxSTISira);
 
             foreach (DataRow row in tableIrsaliye.Select("", " Tarih , Vasita "))
             {
@@ -543,7 +543,7 @@ namespace Services.BusiLayer
                     if (dr == null || row["Tarih"].ToString() != dr["Tarih"].ToString())
                     {
                         Chk = row["Chk"].ToString();
-                        ChkFatura = maxSTIEvrakNo + maxSTISira.ToString("000000");
+                        STIEvrakNo = STISeriNo + maxSTISira.ToString("000000");
                         maxSTISira++;
                         SiraNo = 0;
                     }
@@ -552,16 +552,15 @@ namespace Services.BusiLayer
                         SiraNo++;
                     }
 
-                    string albil = row["Aciklama"].ToString();
-                    string[] aiken = albil.Split('@');
+                    string[] DepoKodlari = row["Aciklama"].ToString().Split('@');
 
                     // Çıkış Hareketi
                     DataRow newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, Chk, SiraNo);
                     newRow["Kod10"] = row["Vasita"];
                     newRow = SetUretimData(newRow, row);
-                    newRow["Depo"] = aiken[0];
+                    newRow["Depo"] = DepoKodlari[0];
                     newRow["IslemTur"] = 1;     //Cikis
                     newRow["KynkEvrakTip"] = 53;
                     newRow["IrsFat"] = -1;
@@ -570,11 +569,11 @@ namespace Services.BusiLayer
 
                     // Giris Hareketi
                     newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, Chk, SiraNo);
                     newRow["Kod10"] = row["Vasita"];
                     newRow = SetUretimData(newRow, row);
-                    newRow["Depo"] = aiken[1];
+                    newRow["Depo"] = DepoKodlari[1];
                     newRow["IslemTur"] = 0;     //Giris
                     newRow["KynkEvrakTip"] = 53;
                     newRow["IrsFat"] = -1;
@@ -594,7 +593,7 @@ namespace Services.BusiLayer
                         adapter.Update(ds);
                         sqlTrans.Commit();
                         row["Transfered"] = 1;
-                        Common.UpdateMaxEvrakNo(3, maxSTIEvrakNo + maxSTISira.ToString("000000"));
+                        Common.UpdateMaxEvrakNo(3, STISeriNo + maxSTISira.ToString("000000"));
                     }
                     catch (Exception err1)
                     {
@@ -645,8 +644,8 @@ namespace Services.BusiLayer
             int returnCode = 0;
             int SiraNo = 0;
             DataRow dr = null;
-            string ChkFatura = "";
-            string maxSTIEvrakNo = "";
+            string STIEvrakNo = "";
+            string STISeriNo = "";
             int maxSTISira = 0;
 
             DataSet ds = new DataSet();
@@ -657,7 +656,7 @@ namespace Services.BusiLayer
                 throw new System.ApplicationException(Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " tablosunda hiç kayıt yok. Aktarımın tamamlanabilmesi için bu tabloda en az bir kayıt bulunmalıdır.");
 
             string Chk = "";
-            Common.FindMaxEvrakNo(3, out maxSTIEvrakNo, out maxSTISira);
+            Common.FindMaxEvrakNo(3, out STISeriNo, out maxSTISira);
 
             foreach (DataRow row in tableIrsaliye.Select("", " Tarih , Vasita "))
             {
@@ -666,7 +665,7 @@ namespace Services.BusiLayer
                     if (dr == null || row["Tarih"].ToString() != dr["Tarih"].ToString())
                     {
                         Chk = row["Chk"].ToString();
-                        ChkFatura = maxSTIEvrakNo + maxSTISira.ToString("000000");
+                        STIEvrakNo = STISeriNo + maxSTISira.ToString("000000");
                         maxSTISira++;
                         SiraNo = 0;
                     }
@@ -675,18 +674,15 @@ namespace Services.BusiLayer
                         SiraNo++;
                     }
 
-                    string albil = row["Chk"].ToString();
-                    string[] VardiyaKodlari = albil.Split('@');
+                    string[] VardiyaKodlari = row["Chk"].ToString().Split('@');
 
-                    albil = row["Vasita"].ToString();
-                    string[] PersonelKodlari = albil.Split('@');
+                    string[] PersonelKodlari = row["Vasita"].ToString().Split('@');
 
-                    albil = row["Aciklama"].ToString();
-                    string[] DepoKodlari = albil.Split('@');
+                    string[] DepoKodlari = row["Aciklama"].ToString().Split('@');
 
                     // Çıkış Hareketi
                     DataRow newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, Chk, SiraNo);
                     newRow["Kod1"] = PersonelKodlari[0];
                     DataRow drStk = FindStkInfo(row["MalKodu"].ToString());
@@ -708,7 +704,7 @@ namespace Services.BusiLayer
 
                     // Giris Hareketi
                     newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, Chk, SiraNo);
                     newRow["Kod1"] = PersonelKodlari[1];
                     newRow["Kod2"] = drStk["Kod2"];
@@ -740,7 +736,7 @@ namespace Services.BusiLayer
                         adapter.Update(ds);
                         sqlTrans.Commit();
                         row["Transfered"] = 1;
-                        Common.UpdateMaxEvrakNo(3, maxSTIEvrakNo + maxSTISira.ToString("000000"));
+                        Common.UpdateMaxEvrakNo(3, STISeriNo + maxSTISira.ToString("000000"));
                     }
                     catch (Exception err1)
                     {
@@ -791,8 +787,8 @@ namespace Services.BusiLayer
             int returnCode = 0;
             int SiraNo = 0;
             DataRow dr = null;
-            string ChkFatura = "";
-            string maxSTIEvrakNo = "";
+            string STIEvrakNo = "";
+            string STISeriNo = "";
             int maxSTISira = 0;
 
             DataSet ds = new DataSet();
@@ -803,7 +799,7 @@ namespace Services.BusiLayer
                 throw new System.ApplicationException(Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " tablosunda hiç kayıt yok. Aktarımın tamamlanabilmesi için bu tabloda en az bir kayıt bulunmalıdır.");
 
             string Chk = "";
-            Common.FindMaxEvrakNo(5, out maxSTIEvrakNo, out maxSTISira);
+            Common.FindMaxEvrakNo(5, out STISeriNo, out maxSTISira);
 
             foreach (DataRow row in tableIrsaliye.Select("", " Tarih , Vasita "))
             {
@@ -812,7 +808,7 @@ namespace Services.BusiLayer
                     if (dr == null || row["Tarih"].ToString() != dr["Tarih"].ToString())
                     {
                         Chk = "";
-                        ChkFatura = maxSTIEvrakNo + maxSTISira.ToString("000000");
+                        STIEvrakNo = STISeriNo + maxSTISira.ToString("000000");
                         maxSTISira++;
                         SiraNo = 0;
                     }
@@ -823,7 +819,7 @@ namespace Services.BusiLayer
 
                     // Giris Hareketi
                     DataRow newRow = ds.Tables[0].Rows.Add(ds.Tables[0].Rows[0].ItemArray);
-                    newRow["EvrakNo"] = ChkFatura;
+                    newRow["EvrakNo"] = STIEvrakNo;
                     newRow = SetRowData(newRow, row, Chk, SiraNo);
                     newRow["Kod1"] = row["Vasita"];
                     newRow["Depo"] = row["Aciklama"];
@@ -847,7 +843,7 @@ namespace Services.BusiLayer
                         adapter.Update(ds);
                         sqlTrans.Commit();
                         row["Transfered"] = 1;
-                        Common.UpdateMaxEvrakNo(5, maxSTIEvrakNo + maxSTISira.ToString("000000"));
+                        Common.UpdateMaxEvrakNo(5, STISeriNo + maxSTISira.ToString("000000"));
                     }
                     catch (Exception err1)
                     {
@@ -890,21 +886,21 @@ namespace Services.BusiLayer
 
 		private static void DeleteSTI(string EvrakNo, int Tarih, string Chk)
 		{
-			string stepNo = "";
+			string strSQL = "";
 			try
 			{
-                stepNo = " DELETE FROM\t" + Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " WHERE IslemTur = 1 AND IslemTip = 1 AND KaynakSiparisNo=" + Common.ToSqlString(EvrakNo) + " AND Tarih = " + Tarih + " AND Chk=" + Common.ToSqlString(Chk) + " ";
-				SqlCommand cmd = new SqlCommand(stepNo);
+                strSQL = " DELETE FROM\t" + Common.getTableName("FINSAT", Common.SolarDBName(), "STI") + " WHERE IslemTur = 1 AND IslemTip = 1 AND KaynakSiparisNo=" + Common.ToSqlString(EvrakNo) + " AND Tarih = " + Tarih + " AND Chk=" + Common.ToSqlString(Chk) + " ";
+				SqlCommand cmd = new SqlCommand(strSQL);
 				DBUtil.ExecuteQuery(cmd, System.Data.CommandType.Text, Common.ConnectionString());
 
-                stepNo = " DELETE FROM\t" + Common.getTableName("FINSAT", Common.SolarDBName(), "FTD") + " WHERE IslemTip = 2\t AND BA=0 AND EvrakNo=" + Common.ToSqlString(EvrakNo) + " AND Tarih = " + Tarih + " AND HesapKodu=" + Common.ToSqlString(Chk);
-				cmd = new SqlCommand(stepNo);
+                strSQL = " DELETE FROM\t" + Common.getTableName("FINSAT", Common.SolarDBName(), "FTD") + " WHERE IslemTip = 2\t AND BA=0 AND EvrakNo=" + Common.ToSqlString(EvrakNo) + " AND Tarih = " + Tarih + " AND HesapKodu=" + Common.ToSqlString(Chk);
+				cmd = new SqlCommand(strSQL);
 				DBUtil.ExecuteQuery(cmd, System.Data.CommandType.Text, Common.ConnectionString());
 			}		
 			catch (Exception err)
 			{
 				ErrorManager.InsertErrorLog(Module, "DeleteSTI", err.Message.ToString());
-				throw new Exception(stepNo);
+				throw new Exception(strSQL);
 			}
         }
 
@@ -1702,31 +1698,31 @@ namespace Services.BusiLayer
         private static string FindStkBirim(string sirketNo, string MalKodu)
         {
             string sqlString = "Select Birim1 From " + Common.getTableName("FINSAT", Common.SolarDBName(), "STK") + " Where MalKodu = " + Common.ToSqlString(MalKodu);
-            object orevkMiktar = DBUtil.GetScalar(sqlString);
-            if (orevkMiktar == null)
+            object scalar = DBUtil.GetScalar(sqlString);
+            if (scalar == null)
                 return "";
             else
-                return Convert.ToString(orevkMiktar);
+                return Convert.ToString(scalar);
         }
 
         private static string FindStkBirim2(string sirketNo, string MalKodu)
         {
             string sqlString = "Select Birim2 From " + Common.getTableName("FINSAT", Common.SolarDBName(), "STK") + " Where MalKodu = " + Common.ToSqlString(MalKodu);
-            object orevkMiktar = DBUtil.GetScalar(sqlString);
-            if (orevkMiktar == null)
+            object scalar = DBUtil.GetScalar(sqlString);
+            if (scalar == null)
                 return "";
             else
-                return Convert.ToString(orevkMiktar);
+                return Convert.ToString(scalar);
         }
 
         private static string FindStkKdvOran(string sirketNo, string MalKodu)
         {
             string sqlString = "Select KDVOran From " + Common.getTableName("FINSAT", Common.SolarDBName(), "STK") + " Where MalKodu = " + Common.ToSqlString(MalKodu);
-            object orevkMiktar = DBUtil.GetScalar(sqlString);
-            if (orevkMiktar == null)
+            object scalar = DBUtil.GetScalar(sqlString);
+            if (scalar == null)
                 return "0";
             else
-                return Convert.ToString(orevkMiktar);
+                return Convert.ToString(scalar);
         }
 
         private static DataRow FindStkInfo(string MalKodu)
@@ -1740,11 +1736,11 @@ namespace Services.BusiLayer
         private static string ChkDovizCinsiBul(string sirketNo, string chk)
         {
             string sqlString = "Select DovizCinsi From " + Common.getTableName("FINSAT", Common.SolarDBName(), "CHK") + " Where HesapKodu = " + Common.ToSqlString(chk);
-            object orevkMiktar = DBUtil.GetScalar(sqlString);
-            if (orevkMiktar == null)
+            object scalar = DBUtil.GetScalar(sqlString);
+            if (scalar == null)
                 return "";
             else
-                return Convert.ToString(orevkMiktar);
+                return Convert.ToString(scalar);
         }
         #endregion
 
@@ -1761,17 +1757,17 @@ namespace Services.BusiLayer
             return dt;
         }
 
-		private static string FindChk(string FaturaChk)
+		private static string FindFaturaChk(string Chk)
 		{
 			string strSQL = " Select FaturaChk ";
 			strSQL += " From " + Common.getTableName("FINSAT",Common.SolarDBName() , "CHK");
-			strSQL += " Where HesapKodu = " + Common.ToSqlString(FaturaChk);
+			strSQL += " Where HesapKodu = " + Common.ToSqlString(Chk);
 
-			object orevkMiktar = DBUtil.GetScalar(strSQL);
-			if(orevkMiktar == null)
+			object scalar = DBUtil.GetScalar(strSQL);
+			if(scalar == null)
 				return "";
 			else
-				return Convert.ToString(orevkMiktar);
+				return Convert.ToString(scalar);
 		}
 
 		/// <summary>
@@ -1886,21 +1882,21 @@ namespace Services.BusiLayer
         private static int FindKulSatisFiyat(string HesapKodu)
         {
             string sqlString = "Select KulSatisFiyat From " + Common.getTableName("FINSAT", Common.SolarDBName(), "CHK") + " Where HesapKodu = " + Common.ToSqlString(HesapKodu);
-            object orevkMiktar = DBUtil.GetScalar(sqlString);
-            if (orevkMiktar == null)
+            object scalar = DBUtil.GetScalar(sqlString);
+            if (scalar == null)
                 return 0;
             else
-                return Convert.ToInt32(orevkMiktar);
+                return Convert.ToInt32(scalar);
         }
 
 		public static string findDovizCinsi(string sirketNo, string HesapKodu)
 		{
 			string strSQL = "Select DovizCinsi From " + Common.getTableName("FINSAT",Common.SolarDBName() , "CHK") + " Where HesapKodu = " + Common.ToSqlString(HesapKodu);
-			object orevkMiktar = DBUtil.GetScalar(strSQL);
-			if(orevkMiktar == null)
+			object scalar = DBUtil.GetScalar(strSQL);
+			if(scalar == null)
 				return "";
 			else
-				return Convert.ToString(orevkMiktar);
+				return Convert.ToString(scalar);
 		}
 		#endregion
 
