@@ -50,38 +50,32 @@ namespace Services.BusiLayer
 
 		public static string ConnectionString()
 		{
-            string ConnectionString = ConfigurationManager.AppSettings["ConnectionString"].ToString();
-			return ConnectionString;
+			return ConfigurationManager.AppSettings["ConnectionString"].ToString();
 		}
 
 		public static string SolarVersion()
 		{
-			string SolarVersion = ConfigurationManager.AppSettings["SolarVersion"].ToString();
-			return SolarVersion;
+			return ConfigurationManager.AppSettings["SolarVersion"].ToString();
 		}
 
 		public static string SolarDBName()
 		{
-			string SolarDBName = ConfigurationManager.AppSettings["SolarDatabaseName"].ToString();
-			return SolarDBName;
+			return ConfigurationManager.AppSettings["SolarDatabaseName"].ToString();
 		}
 
 		public static string SMTPServer()
 		{
-			string SMTPServer = ConfigurationManager.AppSettings["SMTPServer"].ToString();
-			return SMTPServer;
+			return ConfigurationManager.AppSettings["SMTPServer"].ToString();
 		}
 
 		public static string MailFrom()
 		{
-			string MailFrom = ConfigurationManager.AppSettings["MailFrom"].ToString();
-			return MailFrom;
+			return ConfigurationManager.AppSettings["MailFrom"].ToString();
 		}
 
 		public static string DepoCode()
 		{
-			string DepoCode = ConfigurationManager.AppSettings["Depo"].ToString();
-			return DepoCode;
+			return ConfigurationManager.AppSettings["Depo"].ToString();
 		}	
 		#endregion
 		#region Utility
@@ -171,10 +165,9 @@ namespace Services.BusiLayer
 
 			// Round-tripping through the short date string drops the time of day, so only whole
 			// days are counted.
-			string temps = inputDate.ToShortDateString();
-			DateTime ss = Convert.ToDateTime(temps);
+			DateTime inputDay = Convert.ToDateTime(inputDate.ToShortDateString());
 
-			int val = Convert.ToInt32(dateDiff(0, minDate, ss));
+			int val = Convert.ToInt32(dateDiff(0, minDate, inputDay));
 
 			int dateNumber = 38600 + val;
 
@@ -202,11 +195,11 @@ namespace Services.BusiLayer
 		{
 			TimeSpan ts = date2 - date1;
 			if (interval == 0)//day
-				return Convert.ToDouble(ts.Days);
+				return ts.Days;
 			else if (interval == 1)//month
-				return Convert.ToDouble(Convert.ToDouble(ts.Days) / 365 * 12);
+				return Convert.ToDouble(ts.Days) / 365 * 12;
 			else if (interval == 2)//year
-				return Convert.ToDouble(Convert.ToDouble(ts.Days) / 365);
+				return Convert.ToDouble(ts.Days) / 365;
 			return 0;
 		}
 

@@ -167,7 +167,6 @@ namespace Services.BusiLayer
 		/// <returns></returns>
 		public static System.Data.DataTable GetSipDetayList(string EvrakNo, string Chk)
 		{
-			DataSet ds = new DataSet();
 			string strSQL = "";
 			
 			try
@@ -457,7 +456,7 @@ namespace Services.BusiLayer
                     newRow["KynkEvrakTip"] = 3; // 3-Alış Faturası
                     newRow["IrsFat"] = 0;       //İrsaliye Kullanilacak
                     newRow["IslemTip"] = 1;
-                    UpdateDst(newRow["MalKodu"].ToString(), newRow["Depo"].ToString(), (decimal)newRow["Miktar"] * decimal.Parse("-1"));
+                    UpdateDst(newRow["MalKodu"].ToString(), newRow["Depo"].ToString(), (decimal)newRow["Miktar"] * -1);
 
                     dr = row;
                     SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
@@ -1425,8 +1424,7 @@ namespace Services.BusiLayer
 					strSQL += " SELECT @@IDENTITY ;";
 				}
 
-				int Result = int.Parse(DBUtil.GetScalar(strSQL).ToString());
-				return Result;
+				return int.Parse(DBUtil.GetScalar(strSQL).ToString());
 			}
 			catch (Exception err)
 			{
@@ -1669,7 +1667,7 @@ namespace Services.BusiLayer
                 newRow["GirMiktar"] = 0;
                 newRow["CikMiktar"] = 0;
                 if (sevkMiktar > 0) { newRow["CikMiktar"] = sevkMiktar;}
-                else { newRow["GirMiktar"] = sevkMiktar * decimal.Parse("-1"); }
+                else { newRow["GirMiktar"] = sevkMiktar * -1; }
 
 				SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
 				adapter.InsertCommand = builder.GetInsertCommand();

@@ -141,14 +141,13 @@ namespace Services.BusiLayer
             /// <returns></returns>
             public static bool SetSiparisData(DataSet siparisData)
             {
-                int tableNo = 0;
                 string versSirket  = "";
                 int _siraNo = 0;
                 DataRow previousRow = null;
                 string previousVers = "";
-                string _currentEvrakNo = "" , _previousEvrakNo = "" ,_deletedEvrakNo = "";
+                string _currentEvrakNo = "" ,_deletedEvrakNo = "";
 
-                foreach (DataRow sourceRow in siparisData.Tables[tableNo].Select(""," EvrakNo ,Sirket "))
+                foreach (DataRow sourceRow in siparisData.Tables[0].Select(""," EvrakNo ,Sirket "))
                 {
                     versSirket = sourceRow["Sirket"].ToString();
                     sourceRow["Tarih"] = Common.DateToInt(System.DateTime.Today);
@@ -323,7 +322,7 @@ namespace Services.BusiLayer
                 {
                     newRow["Aciklama2"] = sourceRow["Aciklama2"];
                 }
-                catch (Exception e) { }
+                catch (Exception) { }
 
                 newRow["TahTeslimTarih"] = 0;
 
@@ -403,14 +402,14 @@ namespace Services.BusiLayer
                 }
             }
 
-            private static bool SameRowExists(string sirketNo, string evrakNo , int tarih ,string chk , string malK)
+            private static bool SameRowExists(string sirketNo, string evrakNo , int tarih ,string chk , string malKodu)
             {
                 string _strQuery = " SELECT Count(EvrakNo) ";
                 _strQuery += " FROM  " + Common.getTableName("FINSAT", sirketNo, "RZI");
                 _strQuery += " WHERE IslemTur = 1 ";
                 _strQuery += "      AND EvrakNo = " + Common.ToSqlString(evrakNo);
                 _strQuery += "      AND Chk = " + Common.ToSqlString(chk);
-                _strQuery += "      AND  MalKodu= " + Common.ToSqlString(malK);
+                _strQuery += "      AND  MalKodu= " + Common.ToSqlString(malKodu);
                 int count = Convert.ToInt32(DBUtil.GetScalar(_strQuery));
                 if (count >= 1)
                 {
