@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using Xunit;
 
-/// <summary>Siparis.asmx's reading jobs: offline tables, stock, statements, open orders, customer fields (S1, S3-S6).</summary>
+/// <summary>Siparis.asmx's reading jobs: offline tables, stock, statements, open orders, customer fields.</summary>
 public class AccountTests
 {
     readonly Services.Siparis service = new Services.Siparis();

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
-/// <summary>GenerateBarkod (I16) and SendMail (S7).</summary>
+/// <summary>GenerateBarkod and SendMail.</summary>
 public class LabelAndMailTests
 {
     static Bitmap Label(params string[] titles)

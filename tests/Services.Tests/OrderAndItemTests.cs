@@ -2,7 +2,7 @@ using System.Data;
 using System.Linq;
 using Xunit;
 
-/// <summary>Irsaliye.asmx's reading jobs on the ERP's orders, items and tables (I3-I8, I12-I14).</summary>
+/// <summary>Irsaliye.asmx's reading jobs on the ERP's orders, items and tables.</summary>
 public class OrderAndItemTests
 {
     readonly Services.Irsaliye service = new Services.Irsaliye();

@@ -2,7 +2,7 @@ using System.Data;
 using System.Linq;
 using Xunit;
 
-/// <summary>Terminal lines: Irsaliye.asmx's jobs on Nokta_Irsaliye_Terminal (I1, I2, I9, I10, I11).</summary>
+/// <summary>Terminal lines: Irsaliye.asmx's jobs on Nokta_Irsaliye_Terminal.</summary>
 public class TerminalTests
 {
     readonly Services.Irsaliye service = new Services.Irsaliye();

@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using Xunit;
 
-/// <summary>Transfers into the ERP's tables: SendToSolar's five kinds (I15) and SetSiparisData (S2).</summary>
+/// <summary>Transfers into the ERP's tables: SendToSolar's five kinds and SetSiparisData.</summary>
 public class TransferTests
 {
     readonly Services.Irsaliye irsaliye = new Services.Irsaliye();
