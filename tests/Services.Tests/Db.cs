@@ -1,4 +1,3 @@
-using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -10,7 +9,7 @@ static class Db
 {
     public static DataTable Table(string sql, params object[] values)
     {
-        var command = new SqlCommand(sql, new SqlConnection(ConfigurationManager.AppSettings["ConnectionString"]));
+        var command = new SqlCommand(sql, new SqlConnection(Services.BusiLayer.Common.ConnectionString()));
         for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
         var table = new DataTable();
         new SqlDataAdapter(command).Fill(table);
